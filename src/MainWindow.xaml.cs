@@ -337,9 +337,16 @@ namespace Head
           fs.Seek(-aAmt, SeekOrigin.End);
         else if (aOffset > MainWindow.START_FILE)
           fs.Seek(aOffset, SeekOrigin.Begin);
-        // One Read call with its count ignored; the buffer is sized to aAmt up front and any bytes
-        // not filled stay zero.
-        fs.Read(aBuffer, 0, aBuffer.Length);
+        // Read may return fewer bytes than asked, so keep reading until the buffer is full; an end
+        // of file before that is a failure, not zero bytes passed off as data.
+        int BytesRead = 0;
+        while (BytesRead < aBuffer.Length)
+        {
+          int Count = fs.Read(aBuffer, BytesRead, aBuffer.Length - BytesRead);
+          if (Count < 1)
+            throw new EndOfStreamException("File ended after " + BytesRead + " bytes");
+          BytesRead += Count;
+        }
         fs.Close();
         return true;
       }
@@ -347,6 +354,8 @@ namespace Head
       {
         mLogger.Error("ReadFileSection: (" + aFileName + "," + aOffset + "," + aAmt
           + ") got ex: " + ex);
+        if (fs != null)
+          fs.Close();
         return false;
       }
     }
