@@ -58,9 +58,8 @@ namespace Head
         // Puts the working directory back after the dialog, so a later browse opens in the same
         // starting folder.
         OpenFileDialog.RestoreDirectory = true;
-        DialogResult R = OpenFileDialog.ShowDialog();
         //Make sure user hit OK (checking if user cancelled or closed)...
-        if (R == System.Windows.Forms.DialogResult.OK)
+        if (OpenFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
           mLogger.Info("FileButton_Click: user selected file '" + OpenFileDialog.FileName + "'");
           fileBox.Text = OpenFileDialog.FileName;
