@@ -427,7 +427,7 @@ namespace Head
         mLogger.Info("UpdateStatus:1: msg=" + aMessage);
         // Invoke runs the update on the label's UI thread; the click handlers call this on that
         // thread, so the text shows before the read starts.
-        resultLabel.Dispatcher.Invoke((Action)(() => { resultLabel.Content = aMessage; }));
+        resultLabel.Dispatcher.Invoke(() => { resultLabel.Content = aMessage; });
       }
       catch (Exception ex)
       {
